@@ -31,8 +31,8 @@ namespace AppServer
         }
 
         public int Puerto { get; private set; }
-        public Dictionary<string, string> Usuarios { get; private set; }
-        public TextWriter Log { get; private set; }
+        public Dictionary<string, string> Usuarios { get; }
+        public TextWriter Log { get; }
         public Dictionary<string, List<object>> Filas { get; } = new Dictionary<string, List<object>>();
         public Dictionary<string, object[]> Params { get; } = new Dictionary<string, object[]>();
 
