@@ -20,8 +20,8 @@ namespace KBiDatmaBD
     {
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
-        /// Replaced on every reconnect. Only the most recent channel is closed in Dispose, so
-        /// earlier channels are dropped without being closed.
+        /// Replaced on every reconnect. Set_Appserver aborts the previous channel before it builds
+        /// the new one, and Dispose closes the last.
         /// </summary>
         private IKBiDatmaWCF com;
         /// <summary>
@@ -600,9 +600,9 @@ namespace KBiDatmaBD
             Set_Appserver(g_valueA,g_valueB);
            
             // A login result of 1 is treated as failure and raised with the service's error text.
-            // Because ProgramLogin returns 0 on communication errors or timeouts, a failed
-            // reconnect here does not throw.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin also returns 0 on communication errors or timeouts, but then with
+            // p_data_out set to 0 and the error text, so that is raised as well.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                     throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
@@ -612,12 +612,16 @@ namespace KBiDatmaBD
 
         /// <summary>
         /// Saves the endpoint arguments for later reconnects and replaces the current channel. The
-        /// old channel is not closed.
+        /// old channel is aborted, as its connection may already be broken.
         /// </summary>
         public  void Set_Appserver(string valueA,string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
            ServiceWrapper<IKBiDatmaWCF> proxyBase = new ServiceWrapper<IKBiDatmaWCF>(valueA, valueB);
            com = proxyBase.Channel;
