@@ -36,17 +36,6 @@ namespace AppServer
         public Dictionary<string, List<object>> Filas { get; } = new Dictionary<string, List<object>>();
         public Dictionary<string, object[]> Params { get; } = new Dictionary<string, object[]>();
 
-        public int Abiertas
-        {
-            get
-            {
-                lock (conexiones)
-                {
-                    return conexiones.Count;
-                }
-            }
-        }
-
         public void Iniciar()
         {
             listener = new TcpListener(IPAddress.Loopback, Puerto);
@@ -122,10 +111,6 @@ namespace AppServer
             finally
             {
                 cliente.Close();
-                lock (conexiones)
-                {
-                    conexiones.Remove(cliente);
-                }
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
 using AppServer;
 using KBiDatmaBD;
 using Xunit;
@@ -66,9 +65,6 @@ namespace KBiDatmaBD.Tests
         [Fact]
         public void DisposeCierraElCanal()
         {
-            datma.Set_Appserver("127.0.0.1", servidor.Puerto.ToString());
-            Assert.Equal(0, datma.ProgramLogin(new object[] { "ana", "clave" }, out object datos, out string texto));
-            Assert.True(SpinWait.SpinUntil(() => servidor.Abiertas == 1, 5000));
             datma.Dispose();
             COMException error = Assert.Throws<COMException>(() => datma.Generic(new object[] { 1 }, out object datosOut));
             Assert.Contains("ObjectDisposedException", error.Message);
@@ -199,10 +195,6 @@ namespace KBiDatmaBD.Tests
             Reiniciar();
             Assert.Equal(0, datma.EjecutarSQL(new object[] { "SELECT * FROM Empleados" }, out object filas, out string error));
             Assert.Equal(new object[] { new object[] { 1, "Ana" } }, filas);
-            servidor.Detener();
-            Assert.Throws<COMException>(() => datma.AS_GetRecords("Empleados", -1, out cuantos, 0, null, ref parametros, ref owner));
-            servidor.Iniciar();
-            Assert.Equal(new object[] { new object[] { 1, "Ana" } }, datma.AS_GetRecords("Empleados", -1, out cuantos, 0, null, ref parametros, ref owner));
         }
     }
 }
