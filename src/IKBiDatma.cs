@@ -10,7 +10,7 @@ namespace KBiDatmaBD
 [Guid("A35FD1F4-6EE7-40B9-A5D9-1928A7ECD052")]
 public interface IKBiDatma
 {
-  void Set_Appserver(string valueA, string valueB);
+  void Set_Appserver(string host, string port);
   /// <summary>
   /// A return value of 1 means login failed, as checked in InicializaServer. On connection loss it
   /// returns 0 and puts the error text in p_txtError.

@@ -35,8 +35,8 @@ namespace KBiDatmaBD
         /// Endpoint arguments saved by Set_Appserver so that InicializaServer can rebuild the same
         /// channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public Object AS_ApplyUpdates(string ProviderName, Object Delta, int MaxErrors, out
         int ErrorCount, ref Object OwnerData)
@@ -597,7 +597,7 @@ namespace KBiDatmaBD
         {
             // The order matters: the channel has to be rebuilt before login, because the session
             // contract ties the login to that channel.
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_host, g_port);
            
             // A login result of 1 is treated as failure and raised with the service's error text.
             // ProgramLogin also returns 0 on communication errors or timeouts, but then with
@@ -614,16 +614,16 @@ namespace KBiDatmaBD
         /// Saves the endpoint arguments for later reconnects and replaces the current channel. The
         /// old channel is aborted, as its connection may already be broken.
         /// </summary>
-        public  void Set_Appserver(string valueA,string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
 
-           ServiceWrapper<IKBiDatmaWCF> proxyBase = new ServiceWrapper<IKBiDatmaWCF>(valueA, valueB);
+           ServiceWrapper<IKBiDatmaWCF> proxyBase = new ServiceWrapper<IKBiDatmaWCF>(host, port);
            com = proxyBase.Channel;
         }
 

@@ -3,14 +3,14 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the channel to the application server: net.tcp without security to
-    /// net.tcp://{valueA}:{valueB}/{contract name}, where valueA is the host and valueB the port.
+    /// net.tcp://{host}:{port}/{contract name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
 
