@@ -18,7 +18,7 @@ namespace KBiDatmaBD
 
     public class KBiDatma : IKBiDatma, IAppServer, IDisposable
     {
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// Replaced on every reconnect. Set_Appserver aborts the previous channel before it builds
         /// the new one, and Dispose closes the last.
@@ -185,8 +185,8 @@ namespace KBiDatmaBD
             {
 
                 // Unlike a communication error, a timeout here is not retried. The caller gets the
-                // inactivity text in Message.
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                // inactivity text, MensajeInactividad.
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -216,7 +216,7 @@ namespace KBiDatmaBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -246,7 +246,7 @@ namespace KBiDatmaBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -278,7 +278,7 @@ namespace KBiDatmaBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -305,7 +305,7 @@ namespace KBiDatmaBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -387,11 +387,11 @@ namespace KBiDatmaBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -412,12 +412,12 @@ namespace KBiDatmaBD
             }
             catch (CommunicationException e)
             {
-                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -437,12 +437,12 @@ namespace KBiDatmaBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -468,12 +468,12 @@ namespace KBiDatmaBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -498,11 +498,11 @@ namespace KBiDatmaBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -526,12 +526,12 @@ namespace KBiDatmaBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
