@@ -43,8 +43,7 @@ namespace KBiDatmaBD
         {
             try
             {
-                System.Object GInt = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (GInt == null ? System.DBNull.Value : GInt);
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? System.DBNull.Value;
                 
             }
             catch (FaultException e)
@@ -58,8 +57,7 @@ namespace KBiDatmaBD
                 InicializaServer();
                 // The retry runs outside the try. If it fails a second time, the raw WCF exception
                 // reaches the COM caller and is not wrapped.
-                System.Object Gexaux = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
-                return (Gexaux == null ? System.DBNull.Value : Gexaux);
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? System.DBNull.Value;
 
             }
             catch (TimeoutException)
@@ -67,8 +65,7 @@ namespace KBiDatmaBD
                 
                     //Esto es util regeneramos el canal para que reconnecte.
                 InicializaServer();
-                System.Object Gexaux = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
-                return (Gexaux == null ? System.DBNull.Value : Gexaux);
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? System.DBNull.Value;
 
             }
             catch (Exception e)
@@ -110,11 +107,11 @@ namespace KBiDatmaBD
              
                 try
                 {
-                    System.Object GInt = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,CommandText,ref conversionParams,ref OwnerData);
+                    System.Object registros = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,CommandText,ref conversionParams,ref OwnerData);
                     // Params is always reset to "" after a successful call. Any values the service
                     // writes back into conversionParams are not copied back to the caller.
                     Params = "";
-                    return GInt;
+                    return registros;
 
                     
                 }
@@ -127,18 +124,18 @@ namespace KBiDatmaBD
                         InicializaServer();
                         // The retry reuses conversionParams, which the first attempt may already
                         // have changed through ref.
-                        System.Object GIntAux  = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref conversionParams, ref OwnerData);
+                        System.Object registros = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref conversionParams, ref OwnerData);
                         Params = "";
-                        return GIntAux;
+                        return registros;
                    
                 }
                 catch (TimeoutException)
                 {
                         //Esto es util regeneramos el canal para que reconnecte.
                         InicializaServer();
-                        System.Object GIntAux = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,CommandText, ref conversionParams, ref OwnerData); ;
+                        System.Object registros = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,CommandText, ref conversionParams, ref OwnerData);
                         Params = "";
-                        return GIntAux;
+                        return registros;
 
                 }
                 catch (Exception e)
@@ -322,13 +319,12 @@ namespace KBiDatmaBD
                 g_data_in = p_data_in;
                 // p_data_in must be an object[]. Any other type is reported through the generic
                 // handler as a COMException.
-                object[] aux = (object[])p_data_in;
                 object[] auxStDatosOut;
 
-                int GI = com.ProgramLogin(aux, out auxStDatosOut, out p_txtError);
+                int IProgramLogin = com.ProgramLogin((object[])p_data_in, out auxStDatosOut, out p_txtError);
                 p_data_out = auxStDatosOut;
                 
-                return GI;
+                return IProgramLogin;
 
             }
             catch (FaultException e)
@@ -456,10 +452,9 @@ namespace KBiDatmaBD
         {
             try
             {
-                object[] objPArrPrograma = (object[])pArrPrograma;
                 object[] auxDataOut;
 
-                com.BuscarPathProgramaArreglo(objPArrPrograma, pStParams, pStTipUsua, pStCodUsua, out auxDataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out auxDataOut);
                 pDataOUT = auxDataOut;
             }
             catch (FaultException e)
@@ -484,13 +479,9 @@ namespace KBiDatmaBD
 
         public int GenerarRMT(object pDataIN)
         {
-            object[] objDataIn;
             try
             {
-                objDataIn = (object[])pDataIN;
-                
-                int auxIGeneric = com.GenerarRMT(objDataIn);
-                return auxIGeneric;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -516,8 +507,7 @@ namespace KBiDatmaBD
 
             try
             {
-                object[] objDataIn = (object[])pDataIN;
-                com.AsignaEmpresa(objDataIn);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException e)
@@ -545,9 +535,8 @@ namespace KBiDatmaBD
             {
                  // The cast is inside the try, so a value that is not an array is reported as a
                  // COMException that includes the type name.
-                 object[] objDataIn = (object[])pDataIN;
                  object[] auxDataOut;
-                 int IEjecutarSQL = com.EjecutarSQL(objDataIn, out auxDataOut, out pStError);     
+                 int IEjecutarSQL = com.EjecutarSQL((object[])pDataIN, out auxDataOut, out pStError);
                  pDataOUT = auxDataOut;
                  return IEjecutarSQL;
             }
@@ -562,9 +551,8 @@ namespace KBiDatmaBD
                 InicializaServer();
                 // The retry runs outside the try. A second failure, or a login error thrown by
                 // InicializaServer, reaches the caller without the type-name prefix.
-                object[] objDataIn = (object[])pDataIN;
                 object[] auxDataOut;
-                int IEjecutarSQL = com.EjecutarSQL(objDataIn, out auxDataOut, out pStError);
+                int IEjecutarSQL = com.EjecutarSQL((object[])pDataIN, out auxDataOut, out pStError);
                 pDataOUT = auxDataOut;
                 return IEjecutarSQL;
 
@@ -576,9 +564,8 @@ namespace KBiDatmaBD
                
                     //Esto es util regeneramos el canal para que reconnecte.
                 InicializaServer();
-                object[] objDataIn = (object[])pDataIN;
                 object[] auxDataOut;
-                int IEjecutarSQL = com.EjecutarSQL(objDataIn, out auxDataOut, out pStError);
+                int IEjecutarSQL = com.EjecutarSQL((object[])pDataIN, out auxDataOut, out pStError);
                 pDataOUT = auxDataOut;
                 return IEjecutarSQL;
                 
@@ -623,8 +610,7 @@ namespace KBiDatmaBD
                 ((IClientChannel)com).Abort();
             }
 
-           ServiceWrapper<IKBiDatmaWCF> proxyBase = new ServiceWrapper<IKBiDatmaWCF>(host, port);
-           com = proxyBase.Channel;
+            com = new ServiceWrapper<IKBiDatmaWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
